@@ -6,6 +6,19 @@ using UnityEngine.InputSystem;
 
 namespace MycoMenuLib;
 
+// What an input field accepts. Text is plain text; the others set the field's content type and
+// validation, and Password masks it.
+public enum ModInputType
+{
+    Text,
+    Password,
+    Integer,
+    Decimal,
+    Alphanumeric,
+    Name,
+    Email,
+}
+
 // Construction options for a standalone input field.
 public class InputFieldOptions
 {

@@ -133,6 +133,8 @@ namespace MycoMenuLib {
             obj.OnClickUp.RemoveAllListeners();
             obj.OnClickUp.AddListener(() => onClick());
 
+            // Shown only now that the label is gone and the icon is in place.
+            obj.gameObject.SetActive(true);
             return obj.gameObject;
         }
 

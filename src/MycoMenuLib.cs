@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.ConstrainedExecution;
 using BepInEx;
+using BepInEx.Logging;
 using HarmonyLib;
 using Pigeon;
 using TMPro;
@@ -11,6 +12,21 @@ using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 
 namespace MycoMenuLib;
+
+/// <summary>
+/// The BepInEx plugin: keeps BepInEx's logger for the library and applies its Escape patches.
+/// </summary>
+[BepInPlugin("MycoMenuLib", "MycoMenuLib", "1.0.0")]
+public class Plugin : BaseUnityPlugin
+{
+    internal static new ManualLogSource Logger { get; private set; }
+
+    private void Awake()
+    {
+        Logger = base.Logger;
+        new Harmony("MycoMenuLib").PatchAll();
+    }
+}
 
 /// <summary>
 /// Public ownership hooks for UI surfaces hosted by other mods.

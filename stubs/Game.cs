@@ -78,7 +78,6 @@ namespace Pigeon
     public class HoverInfoDisplay : MonoBehaviour
     {
         public static HoverInfoDisplay Instance { get; private set; }
-        public HoverInfo source;
         public string text;
         public bool shown, anchored;
         public AnchorParams anchor;
@@ -94,7 +93,6 @@ namespace Pigeon
 
         internal void Show(HoverInfo info)
         {
-            source = info;
             text = info.GetInfo(this);
             anchored = info.HasAnchor(out anchor);
             shown = true;

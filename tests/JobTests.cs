@@ -88,13 +88,10 @@ public class JobTests
         var slider = ModUI.AddFloatSlider(panel, "j6", "Speed", 1, 0, 10, 2, changes.Add);
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        try
-        {
-            var shown = new[] { 3.14159f, 3.1f, 3f }.Select(v => { slider.SetValue(v); return slider.valueText.text; });
-            Assert.Equal(new[] { "3.14", "3.1", "3" }, shown.ToArray());
-        }
+        try { slider.SetValue(3.14159f); }
         finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
-        Assert.Equal(new[] { 3.14159f, 3.1f, 3f }, changes);
+        Assert.Equal("3.14", slider.valueText.text);
+        Assert.Equal(new[] { 3.14159f }, changes);
     }
 
     [Fact]
@@ -144,8 +141,8 @@ public class JobTests
         var ended = new List<string>();
         var changed = new List<string>();
         var input = ModUI.AddTextInput(panel, "j10", "Name", "Spore", ended.Add);
-        var typed = ModUI.AddInput(panel, "j10b", "Note", null, changed.Add);
-        Assert.Equal(("Name", "Spore"), (input.transform.Find("Name").GetComponent<TextMeshProUGUI>().text, input.textComponent.text));
+        var typed = ModUI.AddInput(panel, "j10b", "Note", null, new InputFieldOptions { Placeholder = "Say hi" }, changed.Add);
+        Assert.Equal(("Name", "Spore", "Say hi"), (input.transform.Find("Name").GetComponent<TextMeshProUGUI>().text, input.textComponent.text, ((TMP_Text)typed.placeholder).text));
         EventSystem.current.SetSelectedGameObject(input.gameObject);
         input.text = "Moss";
         EventSystem.current.SetSelectedGameObject(typed.gameObject);

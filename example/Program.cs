@@ -65,13 +65,7 @@ for (var i = stockRows; i < panel.childCount; i++)
         : row.GetComponentInChildren<TextMeshProUGUI>()?.text ?? "";
     Console.WriteLine($"  {row.name,-22} {shown}");
 }
-Console.WriteLine($"Escape now: menu open = {Escape(menu)}");
-
-static bool Escape(Menu menu)
-{
-    Keyboard.current.Press(Key.Escape);
-    Engine.Frame();
-    menu.OnCancel();
-    Keyboard.current.Release(Key.Escape);
-    return menu.gameObject.activeSelf;
-}
+Keyboard.current.Press(Key.Escape);
+Engine.Frame();
+menu.OnCancel();
+Console.WriteLine($"Plain Escape: menu open = {menu.gameObject.activeSelf}");

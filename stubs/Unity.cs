@@ -259,7 +259,7 @@ namespace UnityEngine
                 awoken = true;
                 Send("Awake");
             }
-            var run = awoken && m_Enabled && gameObject.activeInHierarchy && !destroyed;
+            var run = m_Enabled && gameObject.activeInHierarchy && !destroyed;
             if (run == running) return;
             running = run;
             Send(run ? "OnEnable" : "OnDisable");

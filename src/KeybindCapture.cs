@@ -136,6 +136,9 @@ internal class KeybindCapture : MonoBehaviour
             return (KeyCode)('0' + digit);
         if (name.StartsWith("Numpad") && int.TryParse(name.Substring(6), out var numpad))
             return KeyCode.Keypad0 + numpad;
+        // The other numpad keys carry the Keypad name in KeyCode: NumpadDivide becomes KeypadDivide.
+        if (name.StartsWith("Numpad"))
+            name = "Keypad" + name.Substring(6);
 
         switch (key)
         {

@@ -67,13 +67,17 @@ public class ModInputField : TMP_InputField
         // Read before base runs, which may remove the selection itself. When a selection existed,
         // no extra word is deleted.
         var hadSelection = HasSelection;
+        // Base also removes the character next to the caret. When no word character lies beyond it,
+        // its word is already gone, and no extra word is deleted either.
+        var removed = deleteWord ? stringPosition - 1 : stringPosition;
+        var wordGone = IsWordCharAt(removed) && !IsWordCharAt(deleteWord ? removed - 1 : removed + 1);
 
         // Base handles the key first, and word removal is applied to whatever text it leaves.
         base.OnUpdateSelected(eventData);
         if (deleteWord)
-            DeleteAfterBase(hadSelection, backwards: true);
+            DeleteAfterBase(hadSelection || wordGone, backwards: true);
         else if (deleteForward)
-            DeleteAfterBase(hadSelection, backwards: false);
+            DeleteAfterBase(hadSelection || wordGone, backwards: false);
     }
 
     private void DeleteAfterBase(bool hadSelection, bool backwards)
@@ -144,5 +148,8 @@ public class ModInputField : TMP_InputField
     /// </summary>
     private static bool IsWordChar(char value) =>
         char.IsLetterOrDigit(value) || value == '_';
+
+    private bool IsWordCharAt(int index) =>
+        index >= 0 && index < text.Length && IsWordChar(text[index]);
 
 }

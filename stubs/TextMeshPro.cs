@@ -102,7 +102,20 @@ namespace TMPro
             onEndEdit.Invoke(m_Text);
         }
 
-        // Key handling of the field itself; the stand-in's typing is done through `text`.
-        public virtual void OnUpdateSelected(BaseEventData eventData) { }
+        // Key handling of the field itself: Backspace and Delete remove the selection, else the
+        // character before or after the caret. The stand-in's typing is done through `text`.
+        public virtual void OnUpdateSelected(BaseEventData eventData)
+        {
+            var keyboard = UnityEngine.InputSystem.Keyboard.current;
+            if (!isFocused || readOnly || keyboard == null) return;
+            bool back = keyboard.backspaceKey.wasPressedThisFrame, forward = keyboard.deleteKey.wasPressedThisFrame;
+            int start = Mathf.Min(selectionStringAnchorPosition, selectionStringFocusPosition);
+            int end = Mathf.Max(selectionStringAnchorPosition, selectionStringFocusPosition);
+            if (start == end && back && start > 0) start--;
+            else if (start == end && forward && end < m_Text.Length) end++;
+            if (!back && !forward || end == start) return;
+            text = m_Text.Remove(start, end - start);
+            stringPosition = start;
+        }
     }
 }

@@ -29,7 +29,7 @@ public class RuleTests
         var captured = new List<string>();
         var row = ModUI.AddKeybind(Host.Load(), "map", "Map", "", (key, mods) => string.Join("+", mods.Append(key)), s => s, captured.Add);
         var button = row.GetComponent<DoubleDefaultButton>();
-        foreach (var key in new[] { Key.Digit5, Key.Numpad3, Key.Enter })
+        foreach (var key in new[] { Key.Digit5, Key.Numpad3, Key.Enter, Key.NumpadEnter, Key.NumpadDivide })
         {
             button.OnClickUp.Invoke();
             Host.Press(key);
@@ -37,7 +37,7 @@ public class RuleTests
         button.OnClickUp.Invoke();
         Host.Press(Key.OEM1);
         Host.Press(Key.RightAlt, Key.LeftShift, Key.RightCtrl, Key.A);
-        Assert.Equal(new[] { "Alpha5", "Keypad3", "Return", "LeftControl+LeftShift+LeftAlt+A" }, captured);
+        Assert.Equal(new[] { "Alpha5", "Keypad3", "Return", "KeypadEnter", "KeypadDivide", "LeftControl+LeftShift+LeftAlt+A" }, captured);
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.ConstrainedExecution;
 using BepInEx;
 using BepInEx.Logging;
 using HarmonyLib;

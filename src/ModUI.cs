@@ -142,7 +142,7 @@ namespace MycoMenuLib {
         /// value is only the default. A persisted value loaded by Initialize takes its place. The
         /// bool is stored as 0 or 1 and read back as v &gt; 0.5.
         /// </summary>
-        public static ToggleOption AddToggle(RectTransform parent, string id, string label, bool value, Action<bool> onChanged, float width = 300, float height = 40) {
+        public static ToggleOption AddToggle(RectTransform parent, string id, string label, bool value, Action<bool> onChanged, float width = RowWidth, float height = RowHeight) {
             EnsureEscapeGuard(parent);
 
             var option = UnityEngine.Object.Instantiate(ModResources.Instance.ToggleOption, parent, false);
@@ -165,16 +165,16 @@ namespace MycoMenuLib {
         /// <summary>
         /// digits is the most decimal places shown, and trailing zeros are dropped.
         /// </summary>
-        public static Option AddFloatSlider(RectTransform parent, string id, string label, float value, float min, float max, int digits, Action<float> onChanged, float width = 300, float height = 40) {
+        public static Option AddFloatSlider(RectTransform parent, string id, string label, float value, float min, float max, int digits, Action<float> onChanged, float width = RowWidth, float height = RowHeight) {
             return AddSlider(parent, id, label, value, min, max, false, digits, onChanged, width, height);
         }
 
-        public static Option AddIntSlider(RectTransform parent, string id, string label, int value, int min, int max, Action<int> onChanged, float width = 300, float height = 40) {
+        public static Option AddIntSlider(RectTransform parent, string id, string label, int value, int min, int max, Action<int> onChanged, float width = RowWidth, float height = RowHeight) {
             // The raw slider float is rounded before onChanged, and a null onChanged is skipped.
             return AddSlider(parent, id, label, value, min, max, true, 0, v => onChanged?.Invoke(Mathf.RoundToInt(v)), width, height);
         }
 
-        public static DropdownOption AddDropdown(RectTransform parent, string id, string label, string[] options, int index, Action<int> onChanged, float width = 300, float height = 40) {
+        public static DropdownOption AddDropdown(RectTransform parent, string id, string label, string[] options, int index, Action<int> onChanged, float width = RowWidth, float height = RowHeight) {
             EnsureEscapeGuard(parent);
             var template = GetDropdownTemplate();
             if (template == null) {
@@ -224,7 +224,7 @@ namespace MycoMenuLib {
             return option;
         }
 
-        public static RebindOption AddKeybind<T>(RectTransform parent, string id, string label, T current, Func<KeyCode, KeyCode[], T> factory, Func<T, string> format, Action<T> onChanged, float width = 300, float height = 40) {
+        public static RebindOption AddKeybind<T>(RectTransform parent, string id, string label, T current, Func<KeyCode, KeyCode[], T> factory, Func<T, string> format, Action<T> onChanged, float width = RowWidth, float height = RowHeight) {
             EnsureEscapeGuard(parent);
             var template = GetRebindTemplate();
             if (template == null) {
@@ -665,7 +665,7 @@ namespace MycoMenuLib {
             keeper.DisplayName = label;
         }
 
-        private static void SetRowRect(RectTransform rt, float width = 300f, float height = 40f) {
+        private static void SetRowRect(RectTransform rt, float width = RowWidth, float height = RowHeight) {
             rt.anchorMin = new Vector2(1, 1);
             rt.anchorMax = new Vector2(1, 1);
             rt.pivot = new Vector2(1, 1);

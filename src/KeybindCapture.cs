@@ -130,10 +130,10 @@ internal class KeybindCapture : MonoBehaviour
     private static KeyCode ToKeyCode(Key key)
     {
         var name = key.ToString();
-        // Digit5 becomes (KeyCode)('0' + 5), which is Alpha5. Numpad3 becomes Keypad0 + 3, which
+        // Digit5 becomes Alpha0 + 5, which is Alpha5. Numpad3 becomes Keypad0 + 3, which
         // is Keypad3.
         if (name.StartsWith("Digit") && int.TryParse(name.Substring(5), out var digit))
-            return (KeyCode)('0' + digit);
+            return KeyCode.Alpha0 + digit;
         if (name.StartsWith("Numpad") && int.TryParse(name.Substring(6), out var numpad))
             return KeyCode.Keypad0 + numpad;
         // The other numpad keys carry the Keypad name in KeyCode: NumpadDivide becomes KeypadDivide.

@@ -676,10 +676,9 @@ namespace MycoMenuLib {
         // Pick the right "friend" for each control so our rows inherit Mycopunk's look, hover, and sound.
         private static DropdownOption GetDropdownTemplate() {
             if (_sDropdownTemplate == null) {
-                var live = UnityEngine.Object.FindObjectsByType<DropdownOption>(FindObjectsInactive.Include).FirstOrDefault(IsSettingsStyleDropdown)
+                _sDropdownTemplate = UnityEngine.Object.FindObjectsByType<DropdownOption>(FindObjectsInactive.Include).FirstOrDefault(IsSettingsStyleDropdown)
                            ?? Resources.FindObjectsOfTypeAll<DropdownOption>().FirstOrDefault(IsSettingsStyleDropdown)
                            ?? UnityEngine.Object.FindObjectsByType<DropdownOption>(FindObjectsInactive.Include).FirstOrDefault(option => option != null);
-                _sDropdownTemplate = live;
             }
             return _sDropdownTemplate;
         }
@@ -697,9 +696,8 @@ namespace MycoMenuLib {
         /// </summary>
         private static RebindOption GetRebindTemplate() {
             if (_sRebindTemplate == null) {
-                var live = UnityEngine.Object.FindObjectsByType<RebindOption>(FindObjectsInactive.Include).FirstOrDefault(IsUsableRebindTemplate)
+                _sRebindTemplate = UnityEngine.Object.FindObjectsByType<RebindOption>(FindObjectsInactive.Include).FirstOrDefault(IsUsableRebindTemplate)
                            ?? Resources.FindObjectsOfTypeAll<RebindOption>().FirstOrDefault(IsUsableRebindTemplate);
-                _sRebindTemplate = live;
             }
             return _sRebindTemplate;
         }

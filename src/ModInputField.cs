@@ -80,12 +80,12 @@ public class ModInputField : TMP_InputField
             DeleteAfterBase(hadSelection || wordGone, backwards: false);
     }
 
-    private void DeleteAfterBase(bool hadSelection, bool backwards)
+    private void DeleteAfterBase(bool skipWord, bool backwards)
     {
         // A selection that is still present after base is removed as a whole, in place of a word.
         if (HasSelection)
             RemoveSelection();
-        else if (!hadSelection)
+        else if (!skipWord)
             DeleteWord(backwards);
     }
 

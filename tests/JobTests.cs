@@ -13,11 +13,11 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
-// One test a job (J1 to J15), through the library as a mod calls it.
+// One test a job, through the library as a mod calls it.
 public class JobTests
 {
     [Fact]
-    public void J1_PluginAppliesEscapePatchesAndLogs()
+    public void PluginAppliesEscapePatchesAndLogs()
     {
         var panel = Host.Load();
         foreach (var method in new[] { AccessTools.Method(typeof(Menu), nameof(Menu.OnCancel)), AccessTools.Method(typeof(Menu), nameof(Menu.OnClosePressed)), AccessTools.Method(typeof(WindowSystem), nameof(WindowSystem.TryEscape)) })
@@ -32,7 +32,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_CategoryIsABoldLabelRow()
+    public void CategoryIsABoldLabelRow()
     {
         var panel = Host.Load();
         var text = ModUI.AddCategory(panel, "General");
@@ -43,7 +43,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_DividerIsSizedFromThePanel()
+    public void DividerIsSizedFromThePanel()
     {
         var panel = Host.Load();
         ModUI.AddDivider(panel);
@@ -54,7 +54,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_RowActionSitsLeftOfTheLabelAndCallsBack()
+    public void RowActionSitsLeftOfTheLabelAndCallsBack()
     {
         var panel = Host.Load();
         var toggle = ModUI.AddToggle(panel, "j4", "Row", false, null);
@@ -67,7 +67,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_ToggleLoadsItsSavedValueAndKeepsItsLabel()
+    public void ToggleLoadsItsSavedValueAndKeepsItsLabel()
     {
         var panel = Host.Load();
         var changes = new List<bool>();
@@ -81,7 +81,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_FloatSliderShowsAtMostItsDigitsInvariantly()
+    public void FloatSliderShowsAtMostItsDigitsInvariantly()
     {
         var panel = Host.Load();
         var changes = new List<float>();
@@ -95,7 +95,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_IntSliderSnapsOncePerValueAndRounds()
+    public void IntSliderSnapsOncePerValueAndRounds()
     {
         var panel = Host.Load();
         var changes = new List<int>();
@@ -105,7 +105,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_DropdownClampsItsIndexAndReports()
+    public void DropdownClampsItsIndexAndReports()
     {
         var panel = Host.Load();
         var changes = new List<int>();
@@ -117,7 +117,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_KeybindCapturesTheNextKeyWithModifiers()
+    public void KeybindCapturesTheNextKeyWithModifiers()
     {
         var panel = Host.Load();
         var changes = new List<string>();
@@ -135,7 +135,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_TextInputReportsTypingAndEndOfEditing()
+    public void TextInputReportsTypingAndEndOfEditing()
     {
         var panel = Host.Load();
         var ended = new List<string>();
@@ -152,7 +152,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_PasswordRevealKeepsTextAndCaret()
+    public void PasswordRevealKeepsTextAndCaret()
     {
         var panel = Host.Load();
         var changes = new List<string>();
@@ -168,7 +168,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_CtrlBackspaceRemovesAWord()
+    public void CtrlBackspaceRemovesAWord()
     {
         var input = FocusedInput("alpha beta  ", 12);
         Host.Press(Key.LeftCtrl, Key.Backspace);
@@ -176,7 +176,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_DescriptionShowsOnHover()
+    public void DescriptionShowsOnHover()
     {
         var panel = Host.Load();
         var toggle = ModUI.AddToggle(panel, "j13", "Enabled", true, null);
@@ -188,7 +188,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_EscapeOnlyBlursTheFieldOrEndsTheCapture()
+    public void EscapeOnlyBlursTheFieldOrEndsTheCapture()
     {
         var panel = Host.Load();
         var menu = panel.GetComponentInParent<Menu>();
@@ -216,7 +216,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_AnotherModsBlockerKeepsMenusOpen()
+    public void AnotherModsBlockerKeepsMenusOpen()
     {
         var menu = Host.Load().GetComponentInParent<Menu>();
         var window = new GameObject("Window");
